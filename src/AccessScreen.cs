@@ -21,6 +21,13 @@ namespace VI_Millionaire
         private readonly TypeaheadSearchHelper typeahead = new TypeaheadSearchHelper();
         private bool isActive = false;
 
+        // Every screen is known to the stack from its creation, so a scene change resets it and
+        // the screen dump can list it.
+        protected AccessScreen()
+        {
+            ScreenStack.Register(this);
+        }
+
         public abstract string Name { get; }
 
         // Rebuild the item list from game state. Called when the screen opens and

@@ -77,7 +77,7 @@ namespace VI_Millionaire
             {
                 // Already open: re-read the panel and move our cursor to the game's highlight
                 // rather than stacking again.
-                Refresh(follow: false);
+                Refresh(announce: false);
                 FollowGameIndex(HighlightedIndex(), announce: true);
                 return;
             }
@@ -200,7 +200,7 @@ namespace VI_Millionaire
 
             // Logged before the refresh, so the log shows the game's state as it arrived.
             LogMove();
-            Refresh(follow: false);
+            Refresh(announce: false);
             FollowGameIndex(HighlightedIndex(), announce: true);
         }
 

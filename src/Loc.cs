@@ -247,6 +247,8 @@ namespace VI_Millionaire
             e[Str.HelpGameplay] = "R repeats the question and all answers. N the question number. L the prize ladder. M what you are playing for. W what you have guaranteed. J the lifelines and which are left. P the audience vote. T time remaining. I the candidate biography. Alt plus M your shop balance";
             e[Str.HelpOnline] = "Online: O lobby status. U your rank, score and how many are left. S opens and closes the standings, which you can walk with the arrows";
             e[Str.HelpEnd] = "End of key list";
+            // The placeholders are the skipped hooks and then all hooks.
+            e[Str.HooksSkipped] = "{0} of {1} game hooks did not install, so some announcements are off";
         }
 
         private static void BuildGerman()
@@ -376,6 +378,7 @@ namespace VI_Millionaire
             d[Str.HelpGameplay] = "R wiederholt Frage und alle Antworten. N die Fragenummer. L die Gewinnleiter. M worum gespielt wird. W was sicher ist. J die Joker und welche noch übrig sind. P das Publikumsergebnis. T die Restzeit. I die Kandidatenbiografie. Alt plus M das Guthaben im Shop";
             d[Str.HelpOnline] = "Online: O Lobby-Status. U Rang, Punkte und wie viele noch im Spiel sind. S öffnet und schließt die Rangliste, die Sie mit den Pfeiltasten durchgehen";
             d[Str.HelpEnd] = "Ende der Tastenliste";
+            d[Str.HooksSkipped] = "{0} von {1} Spiel-Hooks wurden nicht installiert, daher fehlen einige Ansagen";
         }
     }
 }

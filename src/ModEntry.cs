@@ -3,6 +3,8 @@ using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(VI_Millionaire.ModEntry), "VI Millionaire", "1.0.0", "norvario")]
+
 namespace VI_Millionaire
 {
     public class ModEntry : MelonMod
@@ -63,8 +65,8 @@ namespace VI_Millionaire
             try { ScreenStack.ResetAll(); }
             catch (Exception ex) { Log.Exception("ModEntry.ResetAll", ex); }
 
-            try { if (harmony != null) harmony.UnpatchSelf(); }
-            catch (Exception ex) { Log.Exception("ModEntry.UnpatchSelf", ex); }
+            try { if (harmony != null) harmony.UnpatchAll(HarmonyId); }
+            catch (Exception ex) { Log.Exception("ModEntry.UnpatchAll", ex); }
 
             Log.FlushSuppressed();
             // The speech library shuts down last, after everything that might still speak or log.

@@ -55,7 +55,7 @@ namespace VI_Millionaire {
                 Items.Add(new AccessItem {
                     Label = GameReflect.TextField(choice, "mText"),
                     Status = MenuHelper.Join(
-                        Loc.Get(bought ? Str.AnnouncementLifelineBought : Str.AnnouncementLifelineAlreadyBought),
+                        Loc.Get(bought ? Str.Purchased : Str.NotPurchased),
                         PurchaseText.Money(Str.Price, price)),
                     Enabled = true,
                     Tag = i,
@@ -298,7 +298,7 @@ namespace VI_Millionaire {
             // choice.
             bool bought = ShopScreen.IsBought(entry);
             Speech.Say(MenuHelper.Join(label,
-                Loc.Get(bought ? Str.AnnouncementLifelineBought : Str.AnnouncementLifelineAlreadyBought),
+                Loc.Get(bought ? Str.Purchased : Str.NotPurchased),
                 PurchaseText.Money(Str.Balance, Gameplay.Balance(host))), SpeechPriority.High);
         }
 

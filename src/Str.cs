@@ -128,6 +128,7 @@ namespace VI_Millionaire
         HelpNavigation,
         HelpGameplay,
         HelpOnline,
-        HelpEnd
+        HelpEnd,
+        HooksSkipped
     }
 }
