@@ -179,6 +179,13 @@ public class UIController : MonoBehaviour
         HighlightPopup();
     }
 
+    /// <summary>The player moves between the popup's answers: right to Yes, left to No.</summary>
+    public void MoveInPopup(int direction)
+    {
+        mInYes = direction > 0;
+        HighlightPopup();
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void HighlightPopup() { }
 
@@ -191,6 +198,13 @@ public class UIController : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void DeactivatePause() { }
 
+    /// <summary>The player moves between the pause menu's answers: right to Leave, left to Resume.</summary>
+    public void MoveInPause(int direction)
+    {
+        mPauseInYes = direction > 0;
+        HighlightPause();
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void HighlightPause() { }
 
@@ -200,6 +214,10 @@ public class UIController : MonoBehaviour
         lifelineRow = true;
         mCurrentLifelineHighlighted = Math.Max(0, mLifelines.FindIndex(l => !l.mUsed));
     }
+
+    /// <summary>The player moves along the lifeline row.</summary>
+    public void MoveInLifelines(int direction) =>
+        mCurrentLifelineHighlighted = Ui.Step(mCurrentLifelineHighlighted, direction, mLifelines.Count);
 
     public void HideLifelineHighlight() => lifelineRow = false;
 

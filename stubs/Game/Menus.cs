@@ -116,7 +116,11 @@ public abstract class ChoiceStep : GameStep
         mCurrentSelected = 0;
     }
 
-    protected void Move(int direction) => mCurrentSelected = Ui.Step(mCurrentSelected, direction, mGameplayChoices.Count);
+    protected void Move(int direction)
+    {
+        mCurrentSelected = Ui.Step(mCurrentSelected, direction, mGameplayChoices.Count);
+        Update();
+    }
 
     public void Update() => Ui.Light(mGameplayChoices, c => c.mOrange, mCurrentSelected);
 }
@@ -226,7 +230,8 @@ public abstract class OptionPage : MonoBehaviour
         OptionRow row = Rows[mCurrentSelected];
         if (row.mSlider != null)
         {
-            row.mSlider.value = Math.Clamp(row.mSlider.value + 0.1f * direction, row.mSlider.minValue, row.mSlider.maxValue);
+            float step = (row.mSlider.maxValue - row.mSlider.minValue) / 10f;
+            row.mSlider.value = Math.Clamp(row.mSlider.value + step * direction, row.mSlider.minValue, row.mSlider.maxValue);
             return;
         }
         row.chosen = Ui.Step(row.chosen, direction, row.choices.Length);
@@ -346,7 +351,7 @@ public class MenuLeaderboard : GameStep
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetToPlayerPosition()
     {
-        ShowPage((mCurrentRank - 1) / PageSize);
+        SetNewPage((mCurrentRank - 1) / PageSize);
         mCurrentHighlight = (mCurrentRank - 1) % PageSize;
     }
 
@@ -441,6 +446,13 @@ public class MenuShop : GameStep
         Ui.Light(mShopPopupAnswer, a => a.mHighlight, mToBuy ? 1 : 0);
     }
 
+    /// <summary>The player moves between the popup's answers: right to Buy, left to Cancel.</summary>
+    public void MoveInPopup(int direction)
+    {
+        mToBuy = direction > 0;
+        HighlightBuy();
+    }
+
     /// <summary>The player confirms the popup: Buy pays and marks the pack, either answer closes it.</summary>
     public void ConfirmBuy()
     {
@@ -489,7 +501,7 @@ public class PackSelection : GameStep
     {
         base.StartStep();
         mCurrentIndex = 0;
-        HighlightSelected();
+        ShowPrice();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -500,7 +512,9 @@ public class PackSelection : GameStep
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void HighlightSelected()
+    public void HighlightSelected() => ShowPrice();
+
+    private void ShowPrice()
     {
         SimplePackHandler pack = mAllPacks[mCurrentIndex];
         mPriceInfo.mPriceAmount.text = pack.mBought ? "" : pack.price.ToString();
@@ -524,6 +538,13 @@ public class PackSelection : GameStep
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ResetHighlightBuy() => Ui.Light(mPopupAnswer, a => a.mHighlight, -1);
+
+    /// <summary>The player moves between the popup's answers: right to Buy, left to Cancel.</summary>
+    public void MoveInPopup(int direction)
+    {
+        mToBuy = direction > 0;
+        HighlightBuy();
+    }
 
     /// <summary>The player confirms the popup: Buy buys the pack, either answer closes it.</summary>
     public void ConfirmBuy()

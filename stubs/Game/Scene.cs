@@ -34,7 +34,7 @@ public static class GameScene
 
         new MenuCredit
         {
-            credits = "<b>Credits</b>\nGame design\nAda Example\n\nProgramming\nBen Example\nMusic\nCleo Example\nThanks for playing"
+            credits = "<b>Made by</b>\nGame design\nAda Example\n\nProgramming\nBen Example\nMusic\nCleo Example\nThanks for playing"
         };
 
         var language = new LanguageStep();
