@@ -20,6 +20,7 @@ namespace Tests
     {
         private static readonly List<string> spoken = new List<string>();
         private readonly TextWriter console = Console.Out;
+        private bool stopped;
 
         static Session()
         {
@@ -48,6 +49,8 @@ namespace Tests
             Console.SetOut(Output);
             Runner = new Runner(Output);
             Runner.Start();
+            // A frame runs first, so nothing the mod cached in the last session's frame is read.
+            Runner.Execute("wait 1");
         }
 
         public StringWriter Output { get; } = new StringWriter();
@@ -64,10 +67,15 @@ namespace Tests
             return string.Join("\n", spoken.GetRange(from, spoken.Count - from));
         }
 
-        public void Dispose()
+        /// <summary>The host's end of input: preferences saved, the mod deinitialised.</summary>
+        public void Stop()
         {
+            if (stopped) return;
+            stopped = true;
             Runner.Stop();
             Console.SetOut(console);
         }
+
+        public void Dispose() => Stop();
     }
 }

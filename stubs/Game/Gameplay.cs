@@ -271,12 +271,10 @@ public class UIController : MonoBehaviour
         lifelineRow = false;
     }
 
-    /// <summary>The player joins an online match; the lobby gathers players until its clock runs out.</summary>
+    /// <summary>The lobby gathers players until its clock runs out.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnlineShowLobby()
     {
-        mIsOnlineMode = true;
-        online.Join();
         mOnlineLobbyPlayerCountText.text = online.mOnlineLobby.mOnlinePlayers.Count + "/8";
         lobbyTimeLeft = LobbySeconds;
     }

@@ -46,10 +46,12 @@ public class OnlineGameplay : MonoBehaviour
     public int mCurrentPlayerScore;
     public int mPlayerCount;
 
-    internal void Join()
+    /// <summary>The server takes the player into a match; the lobby shows after.</summary>
+    public void Join()
     {
         sInstance = this;
         gameObject.SetActive(true);
+        UIController.sInstance.mIsOnlineMode = true;
         mGameState = OnlineState.LOBBY;
         mPlayerCount = mOnlineLobby.mOnlinePlayers.Count;
         Rank();
