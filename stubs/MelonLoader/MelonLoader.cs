@@ -50,8 +50,6 @@ namespace MelonLoader
     public abstract class MelonPreferences_Entry
     {
         public string Identifier { get; protected set; }
-        public string DisplayName { get; protected set; }
-        public string Description { get; protected set; }
         public abstract object BoxedValue { get; set; }
         public abstract Type GetReflectedType();
         public abstract void ResetToDefault();
@@ -59,13 +57,11 @@ namespace MelonLoader
 
     public sealed class MelonPreferences_Entry<T> : MelonPreferences_Entry
     {
-        internal MelonPreferences_Entry(string identifier, T defaultValue, string displayName, string description)
+        internal MelonPreferences_Entry(string identifier, T defaultValue)
         {
             Identifier = identifier;
             DefaultValue = defaultValue;
             Value = defaultValue;
-            DisplayName = displayName ?? identifier;
-            Description = description;
         }
 
         public T Value { get; set; }
@@ -84,14 +80,12 @@ namespace MelonLoader
 
     public sealed class MelonPreferences_Category
     {
-        internal MelonPreferences_Category(string identifier, string displayName)
+        internal MelonPreferences_Category(string identifier)
         {
             Identifier = identifier;
-            DisplayName = displayName ?? identifier;
         }
 
         public string Identifier { get; }
-        public string DisplayName { get; }
         public List<MelonPreferences_Entry> Entries { get; } = new List<MelonPreferences_Entry>();
 
         /// <summary>An entry takes the value the preferences file holds for it, else its default.</summary>
@@ -100,7 +94,7 @@ namespace MelonLoader
             foreach (var existing in Entries)
                 if (existing.Identifier == identifier) return (MelonPreferences_Entry<T>)existing;
 
-            var entry = new MelonPreferences_Entry<T>(identifier, default_value, display_name, description);
+            var entry = new MelonPreferences_Entry<T>(identifier, default_value);
             if (MelonPreferences.Stored(Identifier, identifier, out object stored))
             {
                 try { entry.BoxedValue = stored; }
@@ -124,20 +118,9 @@ namespace MelonLoader
             foreach (var existing in Categories)
                 if (existing.Identifier == identifier) return existing;
 
-            var category = new MelonPreferences_Category(identifier, display_name);
+            var category = new MelonPreferences_Category(identifier);
             Categories.Add(category);
             return category;
-        }
-
-        public static MelonPreferences_Entry GetEntry(string categoryIdentifier, string entryIdentifier)
-        {
-            foreach (var category in Categories)
-            {
-                if (category.Identifier != categoryIdentifier) continue;
-                foreach (var entry in category.Entries)
-                    if (entry.Identifier == entryIdentifier) return entry;
-            }
-            return null;
         }
 
         /// <summary>Writes every entry to the file, then tells each loaded mod that preferences were saved.</summary>
