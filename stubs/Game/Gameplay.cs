@@ -159,14 +159,8 @@ public class UIController : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void MoveInAnswer(int direction)
     {
-        int index = mCurrentAnswerHighlighted;
-        for (int tries = 0; tries < mAnswers.Count; tries++)
-        {
-            index = Ui.Step(index, direction, mAnswers.Count);
-            if (mAnswers[index].mAnswer.gameObject.activeSelf) break;
-        }
-        mCurrentAnswerHighlighted = index;
-        Ui.Light(mAnswers, a => a.mHighlight, index);
+        mCurrentAnswerHighlighted = Ui.StepShown(mAnswers, a => a.mAnswer, mCurrentAnswerHighlighted, direction);
+        Ui.Light(mAnswers, a => a.mHighlight, mCurrentAnswerHighlighted);
     }
 
     public int GetRightAnswerValue() => Current.right;
@@ -244,13 +238,7 @@ public class UIController : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void MoveInCallAFriend(int direction)
     {
-        int index = mCallAFriendHighlighted;
-        for (int tries = 0; tries < mFriendsContainer.Count; tries++)
-        {
-            index = Ui.Step(index, direction, mFriendsContainer.Count);
-            if (mFriendsContainer[index].mName.gameObject.activeSelf) break;
-        }
-        mCallAFriendHighlighted = index;
+        mCallAFriendHighlighted = Ui.StepShown(mFriendsContainer, f => f.mName, mCallAFriendHighlighted, direction);
         PaintGlows();
     }
 

@@ -22,6 +22,17 @@ internal static class Ui
 
     public static int Step(int index, int direction, int count) =>
         count == 0 ? 0 : ((index + direction) % count + count) % count;
+
+    /// <summary>Steps past the entries whose text is not shown.</summary>
+    public static int StepShown<T>(IList<T> items, Func<T, Text> text, int index, int direction)
+    {
+        for (int tries = 0; tries < items.Count; tries++)
+        {
+            index = Step(index, direction, items.Count);
+            if (text(items[index]).gameObject.activeSelf) break;
+        }
+        return index;
+    }
 }
 
 /// <summary>Owns the menu flow: the step it shows is its current one, and only that one is active.</summary>
