@@ -233,10 +233,9 @@ namespace VI_Millionaire
             try
             {
                 FieldInfo field = type.GetField(name, StaticMembers);
-                if (field != null) return field.GetValue(null) is T ? (T)field.GetValue(null) : fallback;
-
-                PropertyInfo property = type.GetProperty(name, StaticMembers);
-                if (property != null && property.GetValue(null, null) is T) return (T)property.GetValue(null, null);
+                PropertyInfo property = field == null ? type.GetProperty(name, StaticMembers) : null;
+                object value = field != null ? field.GetValue(null) : property != null ? property.GetValue(null, null) : null;
+                if (value is T) return (T)value;
             }
             catch (Exception ex)
             {
