@@ -81,11 +81,11 @@ namespace VI_Millionaire {
             }
         }
 
-        /// <summary>Opens the question's menu, or refreshes it if it is already open.</summary>
+        /// <summary>Opens the question's menu afresh for each new question, even when it is already open.</summary>
         public void OpenOrRefresh() {
-            // Refresh(false) keeps the cursor where it is. A fresh push with -1 leaves the start
-            // to DefaultStartIndex.
-            if (ScreenStack.IsOpen(this)) Refresh(false); else ScreenStack.Push(this, -1);
+            // Both ways start with -1, which leaves the start to DefaultStartIndex and reads the
+            // board. Push alone would keep the cursor when the screen is already on top.
+            if (ScreenStack.Top == this) Open(-1); else ScreenStack.Push(this, -1);
         }
 
         public override void Rebuild() {

@@ -246,6 +246,9 @@ namespace Tests
                 Assert.Equal("Lifelines. Fifty Fifty, already used. Ask The Audience, available. Phone A Friend, available", s.Run("J"));
                 Assert.Equal("No audience results yet", s.Run("P"));
                 Assert.Equal("Locked in B. Paris", s.Run("Return", "AnswerStep.AnswerSelectionButton"));
+                s.Run("StageResultStep.StartVictorySingleResult");
+                Assert.Equal("Question 2. Which planet is known as the red planet?. A. Venus. B. Jupiter. C. Mars. D. Saturn. 30 seconds",
+                    s.Run("AnswerStep.StartStep", "wait 10"));
             }
         }
 
