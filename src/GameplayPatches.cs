@@ -401,8 +401,9 @@ namespace VI_Millionaire
             try
             {
                 // Both show hooks end here. Refreshing an already open menu is the expected case
-                // for the second call.
+                // for the second call. A friend is already lit, so it is remembered as on a move.
                 CallAFriendScreen.Instance.OpenOrRefresh(__instance);
+                RememberFocusedFriend(__instance);
             }
             catch (Exception ex)
             {

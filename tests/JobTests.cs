@@ -277,12 +277,15 @@ namespace Tests
                 s.Run("AnswerStep.StartStep");
                 Assert.Equal("Phone a friend. Clara. Doctor. 1 of 3. Jonas. History teacher. Paul. Journalist",
                     s.Run("UIController.ShowCallAFriendChoice"));
+                Assert.Equal("Clara says B. Paris. and is sure", s.Run("Return", "LifelineStep.CallAFriendAnswer"));
+                Assert.Equal("Clara says B. Paris. and is sure", s.Run("wait 10", "P"));
+                s.Run("UIController.HideCallAFriendChoice");
+                Assert.False(ScreenStack.IsOpen(CallAFriendScreen.Instance));
+
+                s.Run("UIController.ShowCallAFriendChoice");
                 Assert.Equal("Jonas. History teacher. 2 of 3", s.Run("RightArrow", "UIController.MoveInCallAFriend 1"));
                 Assert.Equal(1, Controller.mCallAFriendHighlighted);
                 Assert.Equal("Paul. Journalist. 3 of 3", s.Run("UIController.MoveInCallAFriend 1", "prefs LinearGrids false", "UIController.MoveInCallAFriend 2"));
-                Assert.Equal("Paul says B. Paris. and is sure", s.Run("Return", "LifelineStep.CallAFriendAnswer"));
-                s.Run("UIController.HideCallAFriendChoice");
-                Assert.False(ScreenStack.IsOpen(CallAFriendScreen.Instance));
             }
         }
 
