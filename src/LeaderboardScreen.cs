@@ -89,7 +89,9 @@ namespace VI_Millionaire
                 return;
             }
             Refresh(false);
-            // Refresh alone is silent; the new page is read right after.
+            // Refresh alone is silent and keeps the old row; the cursor goes to the place the
+            // game has lit on the new page, which is then read.
+            FollowGameIndex(GameReflect.Get<int>(host, "mCurrentHighlight", -1), false);
             AnnounceOpen();
         }
 

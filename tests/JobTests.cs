@@ -159,7 +159,9 @@ namespace Tests
                 Assert.Equal("Leaderboard. Loading", s.Run("MenuLeaderboard.StartStep"));
                 Assert.Equal("Leaderboard. Places 1 to 10. Your place 14. 1. Ada: 100000. 1 of 10", s.Run("MenuLeaderboard.Succeded"));
                 Assert.Equal("2. Ben: 96000. 2 of 10", s.Run("MenuLeaderboard.MoveDown"));
-                Assert.Equal("Leaderboard. Places 11 to 18. Your place 14. 12. Leo: 56000. 2 of 8. 14. Nora: 48000. you. 4 of 8",
+                Assert.Equal("Leaderboard. Places 11 to 18. Your place 14. 11. Kira: 60000. 1 of 8", s.Run("MenuLeaderboard.SetNewPage 1"));
+                Assert.Equal("12. Leo: 56000. 2 of 8", s.Run("MenuLeaderboard.MoveDown"));
+                Assert.Equal("Leaderboard. Places 11 to 18. Your place 14. 11. Kira: 60000. 1 of 8. 14. Nora: 48000. you. 4 of 8",
                     s.Run("MenuLeaderboard.SetToPlayerPosition"));
                 Assert.Equal("Leaderboard. The leaderboard could not be loaded", s.Run("MenuLeaderboard.FailToLoad"));
                 s.Run("MenuLeaderboard.FinishStep");
