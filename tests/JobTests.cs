@@ -200,6 +200,7 @@ namespace Tests
                 Assert.Equal("Cinema. selected", s.Run("Space"));
                 s.Run("UpArrow", "Space", "Return");
                 Assert.Equal("Continue", PackSelectionScreen.Instance.Current.Label);
+                Assert.DoesNotContain("ERROR", s.Output.ToString());
             }
         }
 

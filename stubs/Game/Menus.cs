@@ -527,8 +527,9 @@ public class PackSelection : GameStep
 
     private void ShowPrice()
     {
-        SimplePackHandler pack = mAllPacks[mCurrentIndex];
-        mPriceInfo.mPriceAmount.text = pack.mBought ? "" : pack.price.ToString();
+        // An index outside the packs is the Continue button, which shows no price.
+        SimplePackHandler pack = mCurrentIndex >= 0 && mCurrentIndex < mAllPacks.Count ? mAllPacks[mCurrentIndex] : null;
+        mPriceInfo.mPriceAmount.text = pack == null || pack.mBought ? "" : pack.price.ToString();
     }
 
     /// <summary>Space on a pack: an owned one is chosen or dropped, one not owned opens the buy popup.</summary>
