@@ -82,9 +82,9 @@ namespace VI_Millionaire
                 return;
             }
 
-            // Pushes with the list position of the game's highlight; when no entry carries that
-            // game index the cursor starts at 0.
-            ScreenStack.Push(this, IndexOfGameIndex(HighlightedIndex()));
+            // Pushes with -1, so the start is the list position of the game's highlight, found
+            // after the panel is rebuilt; when no entry carries that game index the cursor starts at 0.
+            ScreenStack.Push(this, -1);
         }
 
         public void CloseFromGame()

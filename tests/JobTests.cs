@@ -285,6 +285,13 @@ namespace Tests
                 s.Run("UIController.HideCallAFriendChoice");
                 Assert.False(ScreenStack.IsOpen(CallAFriendScreen.Instance));
 
+                // The game's panel is up before the screen: the screen opens on the game's highlight.
+                Controller.mTweenCallAFriendChoice.mForward = true;
+                Controller.mCallAFriendHighlighted = 0;
+                Assert.Equal("Phone a friend. Clara. Doctor. Jonas. History teacher. 2 of 3. Paul. Journalist",
+                    s.Run("UIController.MoveInCallAFriend 1"));
+                s.Run("UIController.HideCallAFriendChoice");
+
                 s.Run("UIController.ShowCallAFriendChoice");
                 Assert.Equal("Jonas. History teacher. 2 of 3", s.Run("RightArrow", "UIController.MoveInCallAFriend 1"));
                 Assert.Equal(1, Controller.mCallAFriendHighlighted);
