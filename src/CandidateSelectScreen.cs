@@ -123,7 +123,7 @@ namespace VI_Millionaire
             // The index is recorded only after a name is found, so an index with no name yet is
             // tried again on the next tick.
             lastAnnouncedIndex = index;
-            announcedFromRoster = name;
+            announcedFromRoster.Add(name);
             Speech.Say(MenuHelper.Join(name, MenuHelper.FormatPosition(index, RosterSize())), SpeechPriority.High);
         }
 
@@ -167,9 +167,10 @@ namespace VI_Millionaire
         private bool rosterTrusted = true;
 
         /// <summary>
-        /// The roster's name for the candidate just announced, checked against the card on the next change.
+        /// The roster's names announced since the card last matched one, checked against the card on
+        /// its next change.
         /// </summary>
-        private string announcedFromRoster = "";
+        private readonly System.Collections.Generic.List<string> announcedFromRoster = new System.Collections.Generic.List<string>();
 
         private void AnnounceIfChanged()
         {
@@ -193,11 +194,20 @@ namespace VI_Millionaire
             }
 
             // When the roster already announced this candidate, only speak again if it disagreed.
-            if (!string.IsNullOrEmpty(announcedFromRoster))
+            if (announcedFromRoster.Count > 0)
             {
+                // The card can lag behind quick moves: a name the roster already spoke is not read
+                // again, and the names up to it are done with.
+                int spoken = announcedFromRoster.LastIndexOf(shown);
+                if (spoken >= 0)
+                {
+                    announcedFromRoster.RemoveRange(0, spoken + 1);
+                    return;
+                }
+
                 // Cleared before comparing, so the check against the roster happens once per
                 // roster announcement.
-                announcedFromRoster = "";
+                announcedFromRoster.Clear();
 
                 string fromRoster = RosterName(CurrentIndex());
                 // A matching roster name was already spoken, so the card is not read a second
@@ -301,7 +311,7 @@ namespace VI_Millionaire
         protected override void OnReset()
         {
             host = null;
-            announcedFromRoster = "";
+            announcedFromRoster.Clear();
             lastAnnouncedIndex = -1;
         }
 

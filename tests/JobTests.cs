@@ -224,6 +224,18 @@ namespace Tests
                 Assert.StartsWith("Anna. 1 of 4. age 34. job Nurse. hobby Climbing", s.Run("CandidateSelect.StartStep"));
                 Assert.Equal("Chloé. 3 of 4", s.Run("CandidateSelect.UpdateInfo 2"));
                 Assert.Equal("Chloé. 3 of 4. age 27. job Architect. hobby Surfing", s.Run("I"));
+
+                // Two quick moves: the roster names each at once, and the card catching up with the
+                // first is not read again.
+                var step = (CandidateSelect)UnityEngine.Object.FindObjectOfType(typeof(CandidateSelect));
+                step.mCurrentSelected = 3;
+                Assert.Equal("David. 4 of 4", s.Run("wait 1"));
+                step.mCurrentSelected = 0;
+                Assert.Equal("Anna. 1 of 4", s.Run("wait 1"));
+                step.mCandidateInfoContainer.mName.text = "David";
+                Assert.Equal("", s.Run("wait 1", "CandidateSelect.UpdateInfo 0"));
+                step.mCurrentSelected = 1;
+                Assert.Equal("Ben. 2 of 4", s.Run("wait 1"));
             }
         }
 
