@@ -470,8 +470,16 @@ namespace VI_Millionaire
                 {
                     sb.Append(". ").Append(Loc.Format(Str.CorrectAnswerWas, correct));
                 }
-                // On a defeat the guaranteed amount is the one the game would pay on walking away.
-                string guaranteed = Gameplay.WalkAwayPrize();
+                // On a defeat the guaranteed amount is the highest safe level below the question
+                // played; without a known ladder order or a current rung nothing is claimed.
+                string guaranteed = "", safe = "";
+                List<Gameplay.Rung> rungs = Gameplay.Ladder();
+                IList strip = GameReflect.GetList(Gameplay.Controller, "mSteps");
+                for (int i = 0; Gameplay.LadderOrderKnown && i < rungs.Count; i++)
+                {
+                    if (rungs[i].IsCurrent) { guaranteed = safe; break; }
+                    if (LadderScreen.SafeLevelFlag(strip, rungs[i].Index) == true) safe = rungs[i].Text;
+                }
                 if (!string.IsNullOrEmpty(guaranteed))
                 {
                     sb.Append(". ").Append(Loc.Format(Str.Guaranteed, guaranteed));

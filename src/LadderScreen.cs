@@ -170,7 +170,7 @@ namespace VI_Millionaire
         /// Null means "unknown" (no strip, index out of range, or no recognised field), which is
         /// kept apart from a definite false.
         /// </summary>
-        private static bool? SafeLevelFlag(IList steps, int index)
+        internal static bool? SafeLevelFlag(IList steps, int index)
         {
             if (steps == null) return null;
             if (index < 0) return null;

@@ -379,10 +379,13 @@ namespace Tests
                 s.Run("AnswerStep.StartStep", "AnswerStep.AnswerSelectionButton");
                 Assert.Equal("Correct. A. Berlin. Guaranteed €100", s.Run("StageResultStep.StartVictorySingleResult"));
                 s.Run("AnswerStep.StartStep", "AnswerStep.AnswerSelectionButton");
-                Assert.Equal("Wrong. The correct answer was C. Mars. Guaranteed €100", s.Run("StageResultStep.StartDefeatResult"));
+                Assert.Equal("Wrong. The correct answer was C. Mars", s.Run("StageResultStep.StartDefeatResult"));
                 s.Run("AnswerStep.StartStep");
                 Assert.Equal("You walked away. Guaranteed €200", s.Run("WalkAwayStep.StartStep"));
                 Assert.Equal("Correct. You have won €300", s.Run("StageResultStep.StartFinalVictoryResult"));
+                // A wrong answer on question 7 keeps the safe level of question 5, not question 6's prize.
+                s.Run("AnswerStep.StartStep", "AnswerStep.StartStep", "AnswerStep.StartStep", "AnswerStep.StartStep");
+                Assert.Equal("Wrong. The correct answer was B. Paris. Guaranteed €1,000", s.Run("StageResultStep.StartDefeatResult"));
                 Assert.False(GameState.QuestionInProgress);
             }
         }
