@@ -146,8 +146,9 @@ namespace VI_Millionaire
 
         protected override int DefaultStartIndex()
         {
-            // Opening starts on the lit entry, else on the first.
-            int index = SelectedGameIndex();
+            // Opening starts on the entry holding the lit game index, else on the first.
+            int selected = SelectedGameIndex();
+            int index = Items.FindIndex(item => item.GameIndex == selected);
             if (index >= 0)
             {
                 return index;

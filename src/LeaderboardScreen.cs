@@ -204,10 +204,11 @@ namespace VI_Millionaire
 
         protected override int DefaultStartIndex()
         {
-            int index = GameReflect.Get<int>(host, "mCurrentHighlight", -1);
-            // The highlight is used only when it falls within the built list, else the first
-            // entry.
-            if (index >= 0 && index < Items.Count)
+            int highlight = GameReflect.Get<int>(host, "mCurrentHighlight", -1);
+            // The highlight is a position in the game's player list, found through each entry's
+            // GameIndex; when no entry has it, the first entry.
+            int index = Items.FindIndex(item => item.GameIndex == highlight);
+            if (index >= 0)
             {
                 return index;
             }
