@@ -169,12 +169,13 @@ namespace VI_Millionaire
             get { return GameReflect.Get<int>(Game, "mPlayerCount", -1); }
         }
 
-        /// <summary>How many players are out. Total minus the ones still standing.</summary>
+        /// <summary>How many players are out. The lobby table's count minus the ones still standing.</summary>
         public static int Eliminated
         {
             get
             {
-                int total = Total;
+                // Not Total, whose fallback is the count still standing and would always give 0.
+                int total = PlayerTableCount();
                 int standing = StillPlaying;
                 // Only trusted when both figures are readable and consistent. Eight in the table
                 // and five standing gives three out.
@@ -612,9 +613,9 @@ namespace VI_Millionaire
             bool finished = Finished;
             if (finished && !lastGameFinished)
             {
-                // When the win has just been announced, do not announce it a second time
-                // just because the match object then reports itself finished.
-                string head = wonNow ? "" : (won ? Loc.Get(Str.YouWon) : Loc.Get(Str.MatchOver));
+                // A win has been announced when it came, in this frame or an earlier one, so it
+                // is not announced a second time just because the match then reports itself finished.
+                string head = won ? "" : Loc.Get(Str.MatchOver);
                 Speech.Say(MenuHelper.Join(head, RankSummaryOnce()), SpeechPriority.High);
             }
             lastGameFinished = finished;
