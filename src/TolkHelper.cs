@@ -87,7 +87,8 @@ namespace VI_Millionaire
             // Optional companion. Failing to load it is not fatal.
             bool nvdaRunning = TryLoadNvda();
 
-            tolkHandle = LoadLibraryW(tolkPath);
+            // A library loaded by an earlier attempt is kept, not loaded over.
+            if (tolkHandle == IntPtr.Zero) tolkHandle = LoadLibraryW(tolkPath);
             if (tolkHandle == IntPtr.Zero)
             {
                 // This is read straight after LoadLibraryW, whose import sets SetLastError, so the
@@ -277,7 +278,7 @@ namespace VI_Millionaire
                 return false;
             }
 
-            nvdaHandle = LoadLibraryW(nvdaPath);
+            if (nvdaHandle == IntPtr.Zero) nvdaHandle = LoadLibraryW(nvdaPath);
             if (nvdaHandle == IntPtr.Zero)
             {
                 Log.Warn("Could not load nvdaControllerClient64.dll (win32 error " + Marshal.GetLastWin32Error() + ").");
