@@ -353,7 +353,7 @@ namespace VI_Millionaire
 
                 // Overwrites the previous dump; only the latest snapshot is kept.
                 File.WriteAllText(path, sb.ToString());
-                Speech.Say(Loc.Format(Str.ScreenDumpWritten, (object)path), SpeechPriority.High);
+                Speech.Say(Loc.Format(Str.ScreenDumpWritten, path), SpeechPriority.High);
                 Log.Info("Screen dump written to " + path);
             }
             catch (Exception e)

@@ -455,7 +455,7 @@ namespace VI_Millionaire
                 else
                 {
                     // No match is spoken, not silent.
-                    Speech.Say(Loc.Format(Str.NoMatchesFor, (object)typeahead.LastFailedSearch), SpeechPriority.Normal);
+                    Speech.Say(Loc.Format(Str.NoMatchesFor, typeahead.LastFailedSearch), SpeechPriority.Normal);
                 }
                 // A letter is consumed even with no match, so type-ahead keys never reach the
                 // game.

@@ -119,8 +119,7 @@ namespace VI_Millionaire
         {
             // Speaks the answer locked in earlier, if any, between the title and the current
             // button.
-            string lockedIn = string.IsNullOrEmpty(GameState.LockedInAnswer) ? "" : GameState.LockedInAnswer;
-            Speech.Say(MenuHelper.Join(Name, lockedIn, DescribeCurrent()), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, GameState.LockedInAnswer, DescribeCurrent()), SpeechPriority.High);
         }
 
         #endregion

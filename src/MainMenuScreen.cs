@@ -37,7 +37,7 @@ namespace VI_Millionaire
             host = mainMenu;
             // Only when the menu is already on top is it refreshed; open but covered, it is pushed
             // again.
-            if (ScreenStack.Top == (AccessScreen)this)
+            if (ScreenStack.Top == this)
             {
                 Refresh(false);
                 return;
@@ -145,7 +145,7 @@ namespace VI_Millionaire
                     continue;
                 }
                 // The tag is the menu value where there is one, else the label.
-                Items.Add(new AccessItem { Label = label, Tag = value != null ? value : (object)label, GameIndex = i });
+                Items.Add(new AccessItem { Label = label, Tag = value ?? label, GameIndex = i });
             }
         }
 
