@@ -104,7 +104,7 @@ namespace VI_Millionaire
                 // sort can reorder rungs.
                 bool? safe = SafeLevelFlag(strip, rung.Index);
                 if (safe.HasValue && safe.Value)
-                    status = MenuHelper.Join(new string[] { status, Loc.Get(Str.SafeLevel) });
+                    status = MenuHelper.Join(status, Loc.Get(Str.SafeLevel));
 
                 Items.Add(new AccessItem
                 {
@@ -131,12 +131,12 @@ namespace VI_Millionaire
         {
             // A deferred open stays silent here; Tick speaks the same text later.
             if (deferAnnounceUntil > 0f) return;
-            Speech.Say(MenuHelper.Join(new string[] { Name, Summary(), DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, Summary(), DescribeCurrent()), SpeechPriority.High);
         }
 
         public override void AnnounceContext()
         {
-            Speech.Say(MenuHelper.Join(new string[] { Name, Summary(), DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, Summary(), DescribeCurrent()), SpeechPriority.High);
         }
 
         public string Summary()

@@ -126,7 +126,7 @@ namespace VI_Millionaire
             {
                 host = menuLeaderboard;
             }
-            Speech.Say(MenuHelper.Join(new string[] { Name, Loc.Get(Str.LeaderboardFailed) }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, Loc.Get(Str.LeaderboardFailed)), SpeechPriority.High);
         }
 
         // Each player card carries the place, the score and the name, plus whether the place is
@@ -221,20 +221,20 @@ namespace VI_Millionaire
             // an earlier load is not read while a new one is coming.
             if (Loading())
             {
-                Speech.Say(MenuHelper.Join(new string[] { Name, Loc.Get(Str.LeaderboardLoading) }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(Name, Loc.Get(Str.LeaderboardLoading)), SpeechPriority.High);
                 return;
             }
             if (GameReflect.Get<bool>(host, "mFailtoLoad", false))
             {
-                Speech.Say(MenuHelper.Join(new string[] { Name, Loc.Get(Str.LeaderboardFailed) }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(Name, Loc.Get(Str.LeaderboardFailed)), SpeechPriority.High);
                 return;
             }
             if (Count == 0)
             {
-                Speech.Say(MenuHelper.Join(new string[] { Name, Loc.Get(Str.NoItems) }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(Name, Loc.Get(Str.NoItems)), SpeechPriority.High);
                 return;
             }
-            Speech.Say(MenuHelper.Join(new string[] { Name, PageRange(), YourPlace(), DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, PageRange(), YourPlace(), DescribeCurrent()), SpeechPriority.High);
         }
 
         public override void AnnounceContext()

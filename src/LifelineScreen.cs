@@ -145,7 +145,7 @@ namespace VI_Millionaire
             // A used lifeline is spoken and the key consumed, so the game is not asked to use it.
             if (!item.Enabled)
             {
-                Speech.Say(MenuHelper.Join(new string[] { item.Label, Loc.Get(Str.LifelineUsed) }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(item.Label, Loc.Get(Str.LifelineUsed)), SpeechPriority.High);
                 return true;
             }
             // False lets the key through to the game, which uses the lifeline itself.
@@ -154,7 +154,7 @@ namespace VI_Millionaire
 
         protected override void AnnounceOpen()
         {
-            Speech.Say(MenuHelper.Join(new string[] { Name, DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, DescribeCurrent()), SpeechPriority.High);
         }
 
         // Reads every lifeline with whether each is still there, for the J key.

@@ -181,12 +181,10 @@ namespace VI_Millionaire
         public override void AnnounceContext()
         {
             AccessItem item = Current;
-            Speech.Say(MenuHelper.Join(new string[]
-            {
+            Speech.Say(MenuHelper.Join(
                 Name,
                 item == null ? "" : item.Label,
-                GameReflect.Get<bool>(host, "mCanNext", false) ? ContinuePrompt() : "",
-            }), SpeechPriority.High);
+                GameReflect.Get<bool>(host, "mCanNext", false) ? ContinuePrompt() : ""), SpeechPriority.High);
         }
 
         // Space repeats the tip as it stands now.

@@ -204,11 +204,9 @@ namespace VI_Millionaire
             }
             lastHiddenAnnounced = gameIndex;
             string label = GameReflect.TextField(container, "mtxt");
-            Speech.Say(MenuHelper.Join(new string[]
-            {
+            Speech.Say(MenuHelper.Join(
                 label,
-                Loc.Get(Str.DeadEndPanel),
-            }), SpeechPriority.High);
+                Loc.Get(Str.DeadEndPanel)), SpeechPriority.High);
         }
 
         protected override void OnReset()

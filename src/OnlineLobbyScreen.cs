@@ -285,7 +285,7 @@ namespace VI_Millionaire
         protected override void AnnounceOpen()
         {
             StringBuilder line = new StringBuilder();
-            line.Append(MenuHelper.Join(new string[] { Name, Loc.Get(Str.WaitingForPlayers) }));
+            line.Append(MenuHelper.Join(Name, Loc.Get(Str.WaitingForPlayers)));
             for (int i = 0; i < Items.Count; i++)
             {
                 // Every listed line follows the opening, so an empty list still gives the name and

@@ -256,13 +256,13 @@ namespace VI_Millionaire
         {
             if (Count == 0)
             {
-                Speech.Say(MenuHelper.Join(new string[] { Name, Loc.Get(Str.NoLobbyInfo) }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(Name, Loc.Get(Str.NoLobbyInfo)), SpeechPriority.High);
                 return;
             }
 
             // RankSummaryOnce goes into the opening announcement; the U key uses RankSummary
             // instead.
-            Speech.Say(MenuHelper.Join(new string[] { Name, OnlineFlow.RankSummaryOnce(), DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, OnlineFlow.RankSummaryOnce(), DescribeCurrent()), SpeechPriority.High);
         }
 
         public override void AnnounceContext()
@@ -367,11 +367,9 @@ namespace VI_Millionaire
 
                 // Parts left empty are passed as empty strings for Join to handle; the timer text
                 // goes through Clean first.
-                string spoken = MenuHelper.Join(new string[]
-                {
+                string spoken = MenuHelper.Join(
                     string.IsNullOrEmpty(count) ? "" : Loc.Format(Str.Players, count),
-                    MenuHelper.Clean(timer)
-                });
+                    MenuHelper.Clean(timer));
 
                 if (string.IsNullOrEmpty(spoken))
                 {

@@ -294,7 +294,7 @@ namespace VI_Millionaire
 
         public override string Name
         {
-            get { return MenuHelper.Join(new string[] { "Options", category }); }
+            get { return MenuHelper.Join("Options", category); }
         }
 
         public override bool StillValid

@@ -46,17 +46,15 @@ namespace VI_Millionaire
                 // A missing price or balance is dropped from the terms, not spoken as blank.
                 string balance = Gameplay.Balance(host);
 
-                return MenuHelper.Join(new string[]
-                {
+                return MenuHelper.Join(
                     string.IsNullOrEmpty(price) ? "" : Loc.Format(Str.Price, price),
-                    string.IsNullOrEmpty(balance) ? "" : Loc.Format(Str.Balance, balance)
-                });
+                    string.IsNullOrEmpty(balance) ? "" : Loc.Format(Str.Balance, balance));
             }
         }
 
         protected override void AnnounceOpen()
         {
-            Speech.Say(MenuHelper.Join(new string[] { Name, Terms, DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(Name, Terms, DescribeCurrent()), SpeechPriority.High);
         }
 
         public override bool StillValid

@@ -130,7 +130,7 @@ namespace VI_Millionaire
             // Continue is not a pack.
             if (item.GameIndex == ContinueGameIndex)
             {
-                Speech.Say(MenuHelper.Join(new string[] { item.Label, item.Enabled ? "" : item.DisabledReason }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(item.Label, item.Enabled ? "" : item.DisabledReason), SpeechPriority.High);
                 return;
             }
 
@@ -245,12 +245,10 @@ namespace VI_Millionaire
         protected override void AnnounceOpen()
         {
             int selected = GameReflect.Get(host, "mSelected", 0);
-            Speech.Say(MenuHelper.Join(new string[]
-            {
+            Speech.Say(MenuHelper.Join(
                 Name,
                 Loc.Format(Str.PacksChosen, selected),
-                DescribeCurrent()
-            }), SpeechPriority.High);
+                DescribeCurrent()), SpeechPriority.High);
         }
 
         protected override void ApplySelection(int index)
@@ -280,7 +278,7 @@ namespace VI_Millionaire
 
             if (!item.Enabled)
             {
-                Speech.Say(MenuHelper.Join(new string[] { item.Label, item.DisabledReason }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(item.Label, item.DisabledReason), SpeechPriority.High);
                 return true;
             }
 
@@ -322,7 +320,7 @@ namespace VI_Millionaire
         // A purchase is announced with the balance left afterwards.
         public void OnPackBought(object pack)
         {
-            Announce(pack, MenuHelper.Join(new string[] { Loc.Get(Str.Purchased), Loc.Format(Str.Balance, BalanceText()) }));
+            Announce(pack, MenuHelper.Join(Loc.Get(Str.Purchased), Loc.Format(Str.Balance, BalanceText())));
         }
 
         private void Announce(object pack, string what)
@@ -340,7 +338,7 @@ namespace VI_Millionaire
                 // Noted before speaking so the move the game reports on this frame is followed
                 // without speech.
                 suppressFollowUntilFrame = CurrentFrame();
-                Speech.Say(MenuHelper.Join(new string[] { packName, what }), SpeechPriority.High);
+                Speech.Say(MenuHelper.Join(packName, what), SpeechPriority.High);
             }
             catch (Exception ex)
             {
@@ -388,19 +386,15 @@ namespace VI_Millionaire
         {
             if (!bought)
             {
-                return MenuHelper.Join(new string[]
-                {
+                return MenuHelper.Join(
                     Loc.Get(Str.NotPurchased),
                     string.IsNullOrEmpty(price) ? "" : Loc.Format(Str.Price, price),
-                    Loc.Get(Str.PressSpaceToBuy)
-                });
+                    Loc.Get(Str.PressSpaceToBuy));
             }
 
-            return MenuHelper.Join(new string[]
-            {
+            return MenuHelper.Join(
                 Loc.Get(Str.Purchased),
-                selected ? Loc.Get(Str.Selected) : Loc.Get(Str.NotSelected)
-            });
+                selected ? Loc.Get(Str.Selected) : Loc.Get(Str.NotSelected));
         }
 
         // Price and balance, for packs not yet bought.
@@ -412,11 +406,9 @@ namespace VI_Millionaire
                 return "";
             }
 
-            return MenuHelper.Join(new string[]
-            {
+            return MenuHelper.Join(
                 string.IsNullOrEmpty(price) ? "" : Loc.Format(Str.Price, price),
-                Loc.Format(Str.Balance, balance)
-            });
+                Loc.Format(Str.Balance, balance));
         }
 
         private string PriceText()

@@ -109,7 +109,7 @@ namespace VI_Millionaire
         {
             // An empty part is dropped by Join, so nothing extra is spoken when connected.
             string disconnected = ControllerDisconnected() ? "Controller disconnected" : "";
-            Speech.Say(MenuHelper.Join(new string[] { disconnected, Loc.Get(Str.Paused), DescribeCurrent() }), SpeechPriority.High);
+            Speech.Say(MenuHelper.Join(disconnected, Loc.Get(Str.Paused), DescribeCurrent()), SpeechPriority.High);
         }
 
         protected override void ApplySelection(int index)
