@@ -50,7 +50,7 @@ namespace VI_Millionaire
 
         // The frame a pack's own change was announced on; a move on that same frame is
         // followed without speaking it again.
-        private int suppressFollowUntilFrame = -1;
+        private int suppressFollowFrame = -1;
 
         private PackSelectionScreen()
         {
@@ -171,7 +171,7 @@ namespace VI_Millionaire
             // Not spoken on the frame a pack's own change was already announced.
             Refresh(false);
             // Without this, a pack toggle and the move that follows it would both be spoken.
-            FollowGameIndex(CurrentGameIndex(), CurrentFrame() != suppressFollowUntilFrame);
+            FollowGameIndex(CurrentGameIndex(), CurrentFrame() != suppressFollowFrame);
         }
 
         public override void Rebuild()
@@ -337,7 +337,7 @@ namespace VI_Millionaire
                 string packName = GameReflect.TextField(pack, "mText");
                 // Noted before speaking so the move the game reports on this frame is followed
                 // without speech.
-                suppressFollowUntilFrame = CurrentFrame();
+                suppressFollowFrame = CurrentFrame();
                 Speech.Say(MenuHelper.Join(packName, what), SpeechPriority.High);
             }
             catch (Exception ex)
